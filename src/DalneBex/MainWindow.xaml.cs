@@ -208,8 +208,8 @@ namespace DalneBex
             NDArray a = np.linspace(-w / x0, w / x0, w);
             NDArray b = np.linspace(-h / x0, h / x0, h);
             var m = np.meshgrid(a, b);
-            NDArray x = m.Item1;               //x座標の値が入った2次元配列
-            NDArray y = m.Item2;               //y座標の値が入った2次元配列
+            NDArray x = m[0];               //x座標の値が入った2次元配列
+            NDArray y = m[1];               //y座標の値が入った2次元配列
             NDArray length = np.sqrt(x * x + y * y);    //距離情報が入った2次元配列
             gain = Alpha * length + Beta;   //ゲインの実数倍率の2次元配列
 
@@ -2324,5 +2324,13 @@ namespace DalneBex
 
     }
 
+
+    public struct MTU_FORMAT     //カメラの解像度情報
+    {
+        public int width;
+        public int height;
+        public double fps;
+        public char[] subtype;
+    }
 
 }
