@@ -723,36 +723,11 @@ namespace DalneBex
                         bit_rate = 700000;
                         break;
                 }
-                if (Int_VideoFormat == 0)//mp4
+                try
                 {
-                    filepath += ".mp4";
-                    if ((p_angle == 0) || (p_angle == 180))
+                    if (Int_VideoFormat == 0)//mp4
                     {
-                        Video.Open(filepath, p_width, p_height, rec_fps, VideoCodec.Default, bit_rate);
-                    }
-                    else
-                    {
-                        Video.Open(filepath, p_height, p_width, rec_fps, VideoCodec.Default, bit_rate);
-                    }
-
-                }
-                else//avi
-                {
-                    filepath += ".avi";
-                    if (Int_VideoQuality == 0)
-                    {
-                        if ((p_angle == 0) || (p_angle == 180))
-                        {
-                            Video.Open(filepath, p_width, p_height, rec_fps, VideoCodec.Raw);
-                        }
-                        else
-                        {
-                            Video.Open(filepath, p_height, p_width, rec_fps, VideoCodec.Raw);
-                        }
-
-                    }
-                    else
-                    {
+                        filepath += ".mp4";
                         if ((p_angle == 0) || (p_angle == 180))
                         {
                             Video.Open(filepath, p_width, p_height, rec_fps, VideoCodec.Default, bit_rate);
@@ -761,7 +736,41 @@ namespace DalneBex
                         {
                             Video.Open(filepath, p_height, p_width, rec_fps, VideoCodec.Default, bit_rate);
                         }
+
                     }
+                    else//avi
+                    {
+                        filepath += ".avi";
+                        if (Int_VideoQuality == 0)
+                        {
+                            if ((p_angle == 0) || (p_angle == 180))
+                            {
+                                Video.Open(filepath, p_width, p_height, rec_fps, VideoCodec.Raw);
+                            }
+                            else
+                            {
+                                Video.Open(filepath, p_height, p_width, rec_fps, VideoCodec.Raw);
+                            }
+
+                        }
+                        else
+                        {
+                            if ((p_angle == 0) || (p_angle == 180))
+                            {
+                                Video.Open(filepath, p_width, p_height, rec_fps, VideoCodec.Default, bit_rate);
+                            }
+                            else
+                            {
+                                Video.Open(filepath, p_height, p_width, rec_fps, VideoCodec.Default, bit_rate);
+                            }
+                        }
+                    }
+                }
+                catch
+                {
+                    Btn_Rec.RaiseEvent(new RoutedEventArgs(System.Windows.Controls.Primitives.ButtonBase.ClickEvent));   //録画ボタンを戻す
+                    MessageBox.Show("Write Error !!\n" + filepath);
+                    return;
                 }
                 _firstFrameTime = DateTime.Now;
                 L_RecTime.Content = "";
@@ -1130,6 +1139,7 @@ namespace DalneBex
             if (!Get_CameraInfo())//カメラ情報取得。リストにカメラ名が登録されて戻ってくる。
             {
                 Close();            //カメラがなかったら終了
+                return;
             }
             IsMtu_camera = -1;
             for (i = 0; i < Cam_list.Length; i++)//Mtuデバイスを探す
@@ -1371,6 +1381,7 @@ namespace DalneBex
                 else
                 {
                     int buf_size = Mtu.MtuGetBufferSize(camera_id);
+                    if (raw_buf.Length < buf_size) raw_buf = new byte[buf_size];   //RGB32は1画素4バイト
                     string subtype_str = new String(mtu_fmt[Int_Size].subtype);
                     Mtu.MtuReceiveImage(camera_id, raw_buf);
                     if (subtype_str.Equals("YUY2"))
@@ -1382,7 +1393,7 @@ namespace DalneBex
                     }
                     else if (subtype_str.Equals("RGB32"))
                     {
-                        rgb_buf = raw_buf;
+                        Buffer.BlockCopy(raw_buf, 0, rgb_buf, 0, buf_size);
                     }
                     else
                     {
@@ -1732,6 +1743,10 @@ namespace DalneBex
             newscale *= matrix.M11;
 
             newscale = matrix.M11 * (newscale + scale_ofs) / newscale;
+            if (newscale < min_scale)
+            {
+                newscale = min_scale;
+            }
 
             matrix.M11 = newscale;
             matrix.M22 = matrix.M11;
@@ -2010,8 +2025,8 @@ namespace DalneBex
         {
             isMouseLeftButtonDownBR = true;
             MouseDonwStartPoint = e.GetPosition(this);
-            MouseCurrentPoint.X += this.Left;
-            MouseCurrentPoint.Y += this.Top;
+            MouseDonwStartPoint.X += this.Left;
+            MouseDonwStartPoint.Y += this.Top;
 
 
         }

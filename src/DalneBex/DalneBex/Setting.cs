@@ -454,7 +454,7 @@ namespace DalneBex
         private void Btn_Default_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             //設定値の代入
-            MainWindow.Int_Size = Combo_Size.SelectedIndex = 0;
+            if (!Flg_Cam_cng) MainWindow.Int_Size = Combo_Size.SelectedIndex = 0;   //カメラ切替中はサイズ一覧の作り直し後に開き直す
             SL_LED.Value = MainWindow.Int_LED = 0;
             SL_Shutter.Value = MainWindow.Int_Shutter = 12;
             if (MainWindow.IsMtu_camera == 2)
@@ -483,7 +483,7 @@ namespace DalneBex
             SL_Alpha.Value = 0;
             SL_Beta.Value = 1;
             SL_Gamma.Value = 1;
-            Tgl_NLM_Filter.IsOn = false;
+            Tgl_NLM_Filter.IsOn = MainWindow.Flg_NLMFilter = false;
             SL_NLMh.Value = 1;
 
             //ボタン動作設定
