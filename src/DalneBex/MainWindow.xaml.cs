@@ -790,7 +790,7 @@ namespace DalneBex
 
         private void Display_set()
         {
-            this.ViewerXX.Topmost = Flg_Always;
+            this.Viewer.Topmost = Flg_Always;
             Header_onoff(Flg_Header);
             Footer_onoff(Flg_Footer);
         }
@@ -832,8 +832,8 @@ namespace DalneBex
             matrix.OffsetX = matrix.OffsetY = 0;
             calc_stdofs(matrix.OffsetX, matrix.OffsetY);
             pic_image.RenderTransform = new System.Windows.Media.MatrixTransform(matrix);
-            ViewerXX.Width = p_width + ViewerXX.BorderThickness.Left + ViewerXX.BorderThickness.Right;
-            ViewerXX.Height = p_height + Header.ActualHeight + Footer.ActualHeight + ViewerXX.BorderThickness.Top + ViewerXX.BorderThickness.Bottom;
+            Viewer.Width = p_width + Viewer.BorderThickness.Left + Viewer.BorderThickness.Right;
+            Viewer.Height = p_height + Header.ActualHeight + Footer.ActualHeight + Viewer.BorderThickness.Top + Viewer.BorderThickness.Bottom;
             p_angle = 0;
             p_xflip = p_yflip = 1;
             Btn_FlipH.IsChecked = Btn_FlipV.IsChecked = false;
@@ -1029,15 +1029,15 @@ namespace DalneBex
             }
             scale = matrix.M11 / (w / pic_image.ActualWidth);
             matrix.M11 = matrix.M22 = scale;
-            ViewerXX.Width = w + ViewerXX.BorderThickness.Right + ViewerXX.BorderThickness.Left;
-            ViewerXX.Height = h + Header.ActualHeight + Footer.ActualHeight + ViewerXX.BorderThickness.Top + ViewerXX.BorderThickness.Bottom;
+            Viewer.Width = w + Viewer.BorderThickness.Right + Viewer.BorderThickness.Left;
+            Viewer.Height = h + Header.ActualHeight + Footer.ActualHeight + Viewer.BorderThickness.Top + Viewer.BorderThickness.Bottom;
             matrix.OffsetX = matrix.OffsetY = 0;
             calc_stdofs(matrix.OffsetX, matrix.OffsetY);
             pic_image.RenderTransform = new System.Windows.Media.MatrixTransform(matrix);
 
         }
 
-        private void ViewerXX_Closed(object sender, EventArgs e)
+        private void Viewer_Closed(object sender, EventArgs e)
         {
             Write_setting();
         }
@@ -1680,8 +1680,8 @@ namespace DalneBex
                 if (RowHeader.Height == new GridLength(0))
                 {
                     RowHeader.Height = new GridLength(1, GridUnitType.Star);
-                    ViewerXX.Top -= 60;
-                    ViewerXX.Height += 60;
+                    Viewer.Top -= 60;
+                    Viewer.Height += 60;
                     Btn_Close_Copy.Visibility =
                     Btn_Min_Copy.Visibility =
                     Btn_Max_Copy.Visibility =
@@ -1696,8 +1696,8 @@ namespace DalneBex
                 if (RowHeader.Height != new GridLength(0))
                 {
                     RowHeader.Height = new GridLength(0);
-                    ViewerXX.Top += 60;
-                    ViewerXX.Height -= 60;
+                    Viewer.Top += 60;
+                    Viewer.Height -= 60;
                 }
             }
 
@@ -1710,7 +1710,7 @@ namespace DalneBex
                 if (RowFooter.Height == new GridLength(0))
                 {
                     RowFooter.Height = new GridLength(1, GridUnitType.Star);
-                    ViewerXX.Height += 60;
+                    Viewer.Height += 60;
                 }
             }
             else
@@ -1718,7 +1718,7 @@ namespace DalneBex
                 if (RowFooter.Height != new GridLength(0))
                 {
                     RowFooter.Height = new GridLength(0);
-                    ViewerXX.Height -= 60;
+                    Viewer.Height -= 60;
                 }
             }
 
@@ -2010,7 +2010,7 @@ namespace DalneBex
             double deltaX = MouseCurrentPoint.X - MouseDonwStartPoint.X;
             double deltaY = MouseCurrentPoint.Y - MouseDonwStartPoint.Y;
 
-            ViewerXX.Height += deltaY;
+            Viewer.Height += deltaY;
 
             MouseDonwStartPoint = MouseCurrentPoint;
         }
@@ -2066,19 +2066,19 @@ namespace DalneBex
             }
         }
 
-        private void ViewerXX_SizeChanged(object sender, SizeChangedEventArgs e)
+        private void Viewer_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            if (ViewerXX.ActualWidth > SystemParameters.WorkArea.Width)
+            if (Viewer.ActualWidth > SystemParameters.WorkArea.Width)
             {
-                ViewerXX.Width = SystemParameters.WorkArea.Width;
-                ViewerXX.Top = 0;
-                ViewerXX.Left = 0;
+                Viewer.Width = SystemParameters.WorkArea.Width;
+                Viewer.Top = 0;
+                Viewer.Left = 0;
             }
-            if (ViewerXX.ActualHeight > SystemParameters.WorkArea.Height)
+            if (Viewer.ActualHeight > SystemParameters.WorkArea.Height)
             {
-                ViewerXX.Height = SystemParameters.WorkArea.Height;
-                ViewerXX.Top = 0;
-                ViewerXX.Left = 0;
+                Viewer.Height = SystemParameters.WorkArea.Height;
+                Viewer.Top = 0;
+                Viewer.Left = 0;
             }
 
         }
