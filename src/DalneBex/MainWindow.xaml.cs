@@ -195,7 +195,7 @@ namespace DalneBex
             int i;
             for (i = 0; i < 256; i++)
             {
-                d = (Math.Pow((double)i / 255.0, 1.0 / Gamma) * 255.0);
+                d = (Math.Pow(i / 255.0, 1.0 / Gamma) * 255.0);
                 if (d > 255.0) {d = 255.0;}
                 if (d < 0.0) {d = 0.0;}
                 g_Tbl[i] = (byte)d;
@@ -204,7 +204,7 @@ namespace DalneBex
 
         private void Shade_Para(int w, int h)        //Shadingに利用するゲイン係数計算
         {
-            double x0 = (double)w;
+            double x0 = w;
             NDArray a = np.linspace(-w / x0, w / x0, w);
             NDArray b = np.linspace(-h / x0, h / x0, h);
             var m = np.meshgrid(a, b);
@@ -666,7 +666,7 @@ namespace DalneBex
                         }
                         else
                         {
-                            encoder.Frames.Add(BitmapFrame.Create(((BitmapSource)pic_image.Source)));
+                            encoder.Frames.Add(BitmapFrame.Create((BitmapSource)pic_image.Source));
                         }
 
                         normal_shutter();
@@ -894,8 +894,8 @@ namespace DalneBex
 
         private void flip_swap()
         {
-            var h_sw = (bool)Btn_FlipH.IsChecked;
-            Btn_FlipH.IsChecked = (bool)Btn_FlipV.IsChecked;
+            var h_sw = Btn_FlipH.IsChecked;
+            Btn_FlipH.IsChecked = Btn_FlipV.IsChecked;
             Btn_FlipV.IsChecked = h_sw;
         }
 
@@ -1311,9 +1311,9 @@ namespace DalneBex
                             }
                             for (int i = 0; i < p_height * p_width; i++)
                             {
-                                g_dbl[i] = ((double)rgb_buf[i * 4] * shade_1280[i]);
-                                b_dbl[i] = ((double)rgb_buf[i * 4 + 1] * shade_1280[i]);
-                                r_dbl[i] = ((double)rgb_buf[i * 4 + 2] * shade_1280[i]);
+                                g_dbl[i] = rgb_buf[i * 4] * shade_1280[i];
+                                b_dbl[i] = rgb_buf[i * 4 + 1] * shade_1280[i];
+                                r_dbl[i] = rgb_buf[i * 4 + 2] * shade_1280[i];
                             }
                             if (Flg_Gamma)
                             {
@@ -1361,9 +1361,9 @@ namespace DalneBex
                                 }
                                 for (int i = 0; i < p_height * p_width; i++)
                                 {
-                                    rgb_buf[i * 4] = g_Tbl[(int)rgb_buf[i * 4]];
-                                    rgb_buf[i * 4 + 1] = g_Tbl[(int)rgb_buf[i * 4 + 1]];
-                                    rgb_buf[i * 4 + 2] = g_Tbl[(int)rgb_buf[i * 4 + 2]];
+                                    rgb_buf[i * 4] = g_Tbl[rgb_buf[i * 4]];
+                                    rgb_buf[i * 4 + 1] = g_Tbl[rgb_buf[i * 4 + 1]];
+                                    rgb_buf[i * 4 + 2] = g_Tbl[rgb_buf[i * 4 + 2]];
                                 }
                             }
  
@@ -1786,28 +1786,28 @@ namespace DalneBex
                         {
                             //R
                             *p2 = (byte)(*pGr >> 2);
-                            p2[1] = (byte)(((int)*pR + (int)*pGb) >> 3);
+                            p2[1] = (byte)((*pR + *pGb) >> 3);
                             p2[2] = (byte)(*pB >> 2);
                         }
                         else if (((m & 1) == 0) && ((n & 1) == 0))
                         {
                             //Gr
                             *p2 = (byte)(*pR >> 2);
-                            p2[1] = (byte)(((int)*pB + (int)*pGr) >> 3);
+                            p2[1] = (byte)((*pB + *pGr) >> 3);
                             p2[2] = (byte)(*pGb >> 2);
                         }
                         else if (((m & 1) == 1) && ((n & 1) == 1))
                         {
                             //B
                             *p2 = (byte)(*pGb >> 2);
-                            p2[1] = (byte)(((int)*pB + (int)*pGr) >> 3);
+                            p2[1] = (byte)((*pB + *pGr) >> 3);
                             p2[2] = (byte)(*pR >> 2);
                         }
                         else if (((m & 1) == 1) && ((n & 1) == 0))
                         {
                             //Gb
                             *p2 = (byte)(*pB >> 2);
-                            p2[1] = (byte)(((int)*pR + (int)*pGb) >> 3);
+                            p2[1] = (byte)((*pR + *pGb) >> 3);
                             p2[2] = (byte)(*pGr >> 2);
                         }
                         p2[3] = 0;
@@ -2325,16 +2325,16 @@ namespace DalneBex
             }
             else
             {
-                matrix.OffsetX = std_ofsx * pic_image.ActualWidth / (double)p_width;
-                matrix.OffsetY = std_ofsy * pic_image.ActualHeight / (double)p_height; 
+                matrix.OffsetX = std_ofsx * pic_image.ActualWidth / p_width;
+                matrix.OffsetY = std_ofsy * pic_image.ActualHeight / p_height; 
             }
             pic_image.RenderTransform = new System.Windows.Media.MatrixTransform(matrix);
         }
 
         private void calc_stdofs(double OfsX, double OfsY)
         {
-            std_ofsx = OfsX * (double)p_width / pic_image.ActualWidth;
-            std_ofsy = OfsY * (double)p_height / pic_image.ActualHeight;
+            std_ofsx = OfsX * p_width / pic_image.ActualWidth;
+            std_ofsy = OfsY * p_height / pic_image.ActualHeight;
         }
 
     }

@@ -1181,11 +1181,11 @@ namespace DalneBex
                 }
                 if (ret == 0)
                 {
-                    System.Windows.MessageBox.Show(("software update complete"), ("complete"), MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                    System.Windows.MessageBox.Show("software update complete", "complete", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 }
                 else
                 {
-                    System.Windows.MessageBox.Show(((string)label_time.Content), ("error"), MessageBoxButton.OK, MessageBoxImage.Hand);
+                    System.Windows.MessageBox.Show((string)label_time.Content, "error", MessageBoxButton.OK, MessageBoxImage.Hand);
                 }
                 MainWindow.IsCapture = true;
                 Btn_Update.IsEnabled = Btn_UpdateFile.IsEnabled = Text_UpdateFile.IsEnabled = true;
