@@ -255,7 +255,7 @@ namespace DalneBex
             {
                 Video.WriteVideoFrame(BitmapSourceToBitmap((BitmapSource)pic_image.Source), ts);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 L_RecTime.Visibility = L_RecTime_Copy.Visibility = Visibility.Hidden;
                 Video.Close();
@@ -1282,8 +1282,6 @@ namespace DalneBex
         private void Proc()
         {
             Action action1 = Draw_pic;
-            Stopwatch w = Stopwatch.StartNew();
-            TimeSpan ts = w.Elapsed;
 
             while (true)
             {
@@ -1386,10 +1384,7 @@ namespace DalneBex
                     Mtu.MtuReceiveImage(camera_id, raw_buf);
                     if (subtype_str.Equals("YUY2"))
                     {
-                        int width, height;
-                        width = MainWindow.p_width;         //横
-                        height = MainWindow.p_height;       //縦
-                        Yuy2To8RGB(width, height, raw_buf, ref rgb_buf);
+                        Yuy2To8RGB(p_width, p_height, raw_buf, ref rgb_buf);
                     }
                     else if (subtype_str.Equals("RGB32"))
                     {
@@ -1628,12 +1623,8 @@ namespace DalneBex
             return bitmap;
         }
 
-        public unsafe void RawToGray(int Width, int Height, UInt16[] raw, ref byte[] dst)
+        public unsafe void RawToGray(int width, int height, UInt16[] raw, ref byte[] dst)
         {
-            int width = Width;
-            int height = Height;
-            byte[] bmp24bit = new byte[width * height * 3];   //row*column
-
             fixed (byte* p = &dst[0])//dstの配列の先頭をポインタ変数p に割り当て
             fixed (UInt16* praw = &raw[0])
             {
@@ -1754,12 +1745,8 @@ namespace DalneBex
             pic_image.RenderTransform = new System.Windows.Media.MatrixTransform(matrix);
         }
 
-        public unsafe void RawToRGB(int Width, int Height, UInt16[] raw, ref byte[] dst)
+        public unsafe void RawToRGB(int width, int height, UInt16[] raw, ref byte[] dst)
         {
-            int width = Width;
-            int height = Height;
-            byte[] bmp24bit = new byte[width * height * 3];   //row*column
-
             fixed (byte* p = &dst[0])//dstの配列の先頭をポインタ変数p に割り当て
             fixed (UInt16* praw = &raw[0])
             {
@@ -1828,8 +1815,8 @@ namespace DalneBex
         {
             int i, j, index;
             int y0, y1;
-            int u, v, dr, dg, db;
-            int src_index = 0; ;
+            int u, v;
+            int src_index = 0;
             //BGRA配列で出力する
             for (i = 0; i < height; i++)
             {
@@ -2007,7 +1994,6 @@ namespace DalneBex
             MouseCurrentPoint = e.GetPosition(this);
             MouseCurrentPoint.X += this.Left;
             MouseCurrentPoint.Y += this.Top;
-            double deltaX = MouseCurrentPoint.X - MouseDonwStartPoint.X;
             double deltaY = MouseCurrentPoint.Y - MouseDonwStartPoint.Y;
 
             Viewer.Height += deltaY;

@@ -1137,12 +1137,8 @@ namespace DalneBex
 
                 while (true)
                 {
-                    Setting test = this;
-                    bool gotLock = false;
-
-                    try
+                    lock (this)
                     {
-                        Monitor.Enter(test, ref gotLock);
                         this.IsEnabled = false;
 
                         try
@@ -1153,10 +1149,6 @@ namespace DalneBex
                         {
                             ret = -1;
                         }
-                    }
-                    finally
-                    {
-                        if (gotLock) Monitor.Exit(test);
                     }
 
                     if (ret == 0)

@@ -47,7 +47,6 @@ namespace DalneBex
 
         private static void IsOnChangeFunc(DependencyObject target, DependencyPropertyChangedEventArgs e)
         {
-            bool oldFlag = (bool)e.OldValue;
             bool newflag = (bool)e.NewValue;
 
             ToggleSW myUI = (ToggleSW)target;
