@@ -1236,7 +1236,7 @@ namespace DalneBex
                         {
                             if (Str_Camname != "MTU")
                             {
-                                Int_LED = 0;
+                                Int_LED = Mtu.led_default;
                                 Int_Gain = Def_Gain;
                                 Int_Shutter = Def_Shutter;
                                 gain_R = Def_gainR;
@@ -1253,7 +1253,7 @@ namespace DalneBex
                         {
                             if (Str_Camname != "MTU2")
                             {
-                                Int_LED = 0;
+                                Int_LED = Mtu.led_default;
                                 Int_Gain = Def2_Gain;
                                 Int_Shutter = Def2_Shutter;
                                 gain_R = Def2_gainR;
@@ -1901,8 +1901,8 @@ namespace DalneBex
 
         public static bool Led_set()
         {
-            if(Int_LED < 0) { Int_LED = 0; }
-            if(Int_LED > 64) { Int_LED = 64; }
+            if(Int_LED < Mtu.led_min) { Int_LED = Mtu.led_min; }
+            if(Int_LED > Mtu.led_max) { Int_LED = Mtu.led_max; }
             Mtu.MtuSetLed(camera_id, Int_LED);
             return true;
         }
@@ -2120,17 +2120,17 @@ namespace DalneBex
 
             if(Str_Camname == "MTU")//MTUの設定値サニタイズ
             {
-                if(gain_GR > 4095) { gain_GR = 266; }
-                if (gain_GB > 4095) { gain_GB = 270; }
-                if (gain_R > 4095) { gain_R = 378; }
-                if (gain_B > 4095) { gain_B = 494; }
+                if(gain_GR > 4095) { gain_GR = Def_gainGR; }
+                if (gain_GB > 4095) { gain_GB = Def_gainGB; }
+                if (gain_R > 4095) { gain_R = Def_gainR; }
+                if (gain_B > 4095) { gain_B = Def_gainB; }
             }
             if (Str_Camname == "MTU2")//MTU2の設定値サニタイズ
             {
-                if (gain_GR > 4095) { gain_GR = 266; }
-                if (gain_GB > 4095) { gain_GB = 270; }
-                if (gain_R > 4095) { gain_R = 378; }
-                if (gain_B > 4095) { gain_B = 494; }
+                if (gain_GR > 4095) { gain_GR = Def2_gainGR; }
+                if (gain_GB > 4095) { gain_GB = Def2_gainGB; }
+                if (gain_R > 4095) { gain_R = Def2_gainR; }
+                if (gain_B > 4095) { gain_B = Def2_gainB; }
             }
 
             Int_ShotFormat = DalneBex.Properties.Settings.Default.Int_ShotFormat;

@@ -54,7 +54,7 @@ namespace DalneBex
             }
             if (MainWindow.IsMtu_camera == 2) //MTU2
                 {
-                    SL_LED.Maximum = 64;
+                    SL_LED.Maximum = Mtu.led_max;
                 }
         }
         //Tab Loading
@@ -455,36 +455,36 @@ namespace DalneBex
         {
             //設定値の代入
             if (!Flg_Cam_cng) MainWindow.Int_Size = Combo_Size.SelectedIndex = 0;   //カメラ切替中はサイズ一覧の作り直し後に開き直す
-            SL_LED.Value = MainWindow.Int_LED = 0;
-            SL_Shutter.Value = MainWindow.Int_Shutter = 12;
+            SL_LED.Value = MainWindow.Int_LED = Mtu.led_default;
+            SL_Shutter.Value = MainWindow.Int_Shutter = MainWindow.Def_Shutter;
             if (MainWindow.IsMtu_camera == 2)
             {
-                SL_Gain.Value = 150;
-                SL_Shutter.Value = 12;
-                SL_GainR.Value = 378;
-                SL_GainGr.Value = 266;
-                SL_GainGb.Value = 270;
-                SL_GainB.Value = 494;
+                SL_Gain.Value = MainWindow.Def2_Gain;
+                SL_Shutter.Value = MainWindow.Def2_Shutter;
+                SL_GainR.Value = MainWindow.Def2_gainR;
+                SL_GainGr.Value = MainWindow.Def2_gainGR;
+                SL_GainGb.Value = MainWindow.Def2_gainGB;
+                SL_GainB.Value = MainWindow.Def2_gainB;
                 Tgl_Defect.IsOn = true;
                 Tgl_New_Shading.IsOn = false;
             }
             else
             {
-                SL_Gain.Value = 150;
-                SL_Shutter.Value = 12;
-                SL_GainR.Value = 378;
-                SL_GainGr.Value = 266;
-                SL_GainGb.Value = 270;
-                SL_GainB.Value = 494;
+                SL_Gain.Value = MainWindow.Def_Gain;
+                SL_Shutter.Value = MainWindow.Def_Shutter;
+                SL_GainR.Value = MainWindow.Def_gainR;
+                SL_GainGr.Value = MainWindow.Def_gainGR;
+                SL_GainGb.Value = MainWindow.Def_gainGB;
+                SL_GainB.Value = MainWindow.Def_gainB;
                 Tgl_Defect.IsOn = false;
                 Tgl_New_Shading.IsOn = false;
             }
             Tgl_Gamma.IsOn = MainWindow.Flg_Gamma = false;
-            SL_Alpha.Value = 0;
-            SL_Beta.Value = 1;
-            SL_Gamma.Value = 1;
+            SL_Alpha.Value = MainWindow.Def_Alpha;
+            SL_Beta.Value = MainWindow.Def_Beta;
+            SL_Gamma.Value = MainWindow.Def_Gamma;
             Tgl_NLM_Filter.IsOn = MainWindow.Flg_NLMFilter = false;
-            SL_NLMh.Value = 1;
+            SL_NLMh.Value = MainWindow.Def_NLMH;
 
             //ボタン動作設定
             MainWindow.Flg_Defect = Tgl_Defect.IsOn;
