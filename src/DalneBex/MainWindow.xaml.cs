@@ -6,6 +6,7 @@ using OpenCvSharp.Extensions;
 using System;
 using System.Diagnostics;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Text;
@@ -253,7 +254,8 @@ namespace DalneBex
 
             try
             {
-                Video.WriteVideoFrame(BitmapSourceToBitmap((BitmapSource)pic_image.Source), ts);
+                using var bitmap = BitmapSourceToBitmap((BitmapSource)pic_image.Source);
+                Video.WriteVideoFrame(bitmap, ts);
             }
             catch (Exception)
             {
@@ -349,6 +351,7 @@ namespace DalneBex
             Is_Zoom = false;
             Pic_Viewer.Children.Remove(OldPath);
             Pic_Viewer.Children.Remove(OldPath2);
+            if (A_xw == 0 && A_yw == 0) return;    //範囲を描かずにクリックしただけなら拡大しない
             double newscal;
             double ofsx, ofsy;
             var matrix = ((System.Windows.Media.MatrixTransform)pic_image.RenderTransform).Matrix;
@@ -653,13 +656,14 @@ namespace DalneBex
                             }
 
                             this.Cursor = Cursors.Wait;
-                            var img = BitmapSourceToBitmap((BitmapSource)pic_image.Source);
-                            var col_nlmd = img.ToMat();
+                            using var img = BitmapSourceToBitmap((BitmapSource)pic_image.Source);
+                            using var col_nlmd = img.ToMat();
 
                             var matDst = col_nlmd;
                             OpenCvSharp.Cv2.FastNlMeansDenoisingColored(col_nlmd, matDst, Int_NLMh, Int_NLMh, 5, 13);
 
-                            encoder.Frames.Add(BitmapFrame.Create((BitmapSource)ToImageSource(matDst.ToBitmap())));
+                            using var img_nlmd = matDst.ToBitmap();
+                            encoder.Frames.Add(BitmapFrame.Create((BitmapSource)ToImageSource(img_nlmd)));
                             this.Cursor = Cursors.Arrow;
                             DoEvents();
                             Btn_pic.IsEnabled = true;
@@ -675,6 +679,8 @@ namespace DalneBex
                 }
                 catch
                 {
+                    this.Cursor = Cursors.Arrow;
+                    Btn_pic.IsEnabled = true;
                     MessageBox.Show("Write Error !!\n" + filepath);
                 }
             }
@@ -985,6 +991,7 @@ namespace DalneBex
         private void Btn_ZoomArea_Click(object sender, RoutedEventArgs e)
         {
             Is_Zoom = true;
+            A_xw = A_yw = 0;    //前回の範囲を使わない
             Pic_Viewer.Cursor = Cursors.Cross;
         }
 
@@ -1101,7 +1108,7 @@ namespace DalneBex
                 }
                 else if (flg == 3)
                 {
-                    mtu_fmt[form].fps = Convert.ToDouble(s);
+                    mtu_fmt[form].fps = Convert.ToDouble(s, CultureInfo.InvariantCulture);
                     flg++;
                 }
                 else if (flg == 4)
@@ -1197,6 +1204,7 @@ namespace DalneBex
             {
                 //カメラ一覧からindex番号で選んだカメラをstreamで開く
                 MessageBox.Show("Camera Open Error");
+                IsCapture = false;  //開けなかったカメラからは取り込まない
                 return;
             }
 
@@ -2084,7 +2092,7 @@ namespace DalneBex
             {
                 //スクリーンの画像をコピーする
                 g.CopyFromScreen((int)rect.X, (int)rect.Y, 0, 0, bitmap.Size);
-                return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(bitmap.GetHbitmap(), IntPtr.Zero, System.Windows.Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                return (BitmapSource)ToImageSource(bitmap);
 
             };
         }

@@ -4,6 +4,7 @@ using System.Text;
 using System.Runtime.InteropServices;  //DllImport属性を使用
 using System.Threading;
 using System.Windows.Threading;
+using System.Globalization;
 using System.IO;
 using System.Windows.Input;
 using System.Windows.Controls;
@@ -197,7 +198,11 @@ namespace DalneBex
                     MainWindow.p_height = MainWindow.mtu_fmt[Combo_Size.SelectedIndex].height;
                     StringBuilder st = new StringBuilder(256);
                     st.Append(MainWindow.mtu_fmt[Combo_Size.SelectedIndex].subtype);
-                    if (Mtu.MtuOpen(MainWindow.camera_id, MainWindow.p_width, MainWindow.p_height, MainWindow.mtu_fmt[Combo_Size.SelectedIndex].fps, st) < 0) System.Windows.MessageBox.Show("Camera Open Error");
+                    if (Mtu.MtuOpen(MainWindow.camera_id, MainWindow.p_width, MainWindow.p_height, MainWindow.mtu_fmt[Combo_Size.SelectedIndex].fps, st) < 0)
+                    {
+                        System.Windows.MessageBox.Show("Camera Open Error");
+                        return;     //開けなかったカメラは設定せず、キャプチャも止めたまま
+                    }
 
                     //Set Defect Correction & Gain correction & shutter exposure
                     if (MainWindow.IsMtu_camera > 0)
@@ -534,13 +539,13 @@ namespace DalneBex
                         readarray = reader.ReadLine().Split(',');
                         Tgl_New_Shading.IsOn = MainWindow.Flg_New_Shading = bool.Parse(readarray[0]);
                         readarray = reader.ReadLine().Split(',');
-                        SL_Alpha.Value = double.Parse(readarray[0]);
+                        SL_Alpha.Value = double.Parse(readarray[0], CultureInfo.InvariantCulture);
                         readarray = reader.ReadLine().Split(',');
-                        SL_Beta.Value = double.Parse(readarray[0]);
+                        SL_Beta.Value = double.Parse(readarray[0], CultureInfo.InvariantCulture);
                         readarray = reader.ReadLine().Split(',');
                         Tgl_Gamma.IsOn = MainWindow.Flg_Gamma = bool.Parse(readarray[0]);
                         readarray = reader.ReadLine().Split(',');
-                        SL_Gamma.Value = double.Parse(readarray[0]);
+                        SL_Gamma.Value = double.Parse(readarray[0], CultureInfo.InvariantCulture);
                         readarray = reader.ReadLine().Split(',');
                         Tgl_NLM_Filter.IsOn = MainWindow.Flg_NLMFilter = bool.Parse(readarray[0]);
                         readarray = reader.ReadLine().Split(',');
@@ -626,17 +631,17 @@ namespace DalneBex
                         wt = par2 + ",Shading Correction";
                         writer.WriteLine(wt);
 
-                        wt = SL_Alpha.Value + ",Contrast";
+                        wt = SL_Alpha.Value.ToString(CultureInfo.InvariantCulture) + ",Contrast";
                         writer.WriteLine(wt);
 
-                        wt = SL_Beta.Value + ",Brightness";
+                        wt = SL_Beta.Value.ToString(CultureInfo.InvariantCulture) + ",Brightness";
                         writer.WriteLine(wt);
 
                         par2 = Tgl_Gamma.IsOn;
                         wt = par2 + ",Gamma Correction";
                         writer.WriteLine(wt);
 
-                        wt = SL_Gamma.Value + ",Gamma";
+                        wt = SL_Gamma.Value.ToString(CultureInfo.InvariantCulture) + ",Gamma";
                         writer.WriteLine(wt);
 
                         par2 = Tgl_NLM_Filter.IsOn;
@@ -1077,6 +1082,8 @@ namespace DalneBex
                             break;
                     }
                 }
+                else
+                    Sptr = "Error";
                 L_USBMODE.Text = Sptr;
 
 

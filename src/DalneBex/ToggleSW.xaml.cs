@@ -66,7 +66,7 @@ namespace DalneBex
         }
 
         public static readonly DependencyProperty DurationProperty =
-            DependencyProperty.Register("ChangeDuration", typeof(double), typeof(ToggleSW), new PropertyMetadata(0.05));
+            DependencyProperty.Register("Duration", typeof(double), typeof(ToggleSW), new PropertyMetadata(0.05));
 
         [System.ComponentModel.Category("Switch")]
         [System.ComponentModel.Description("Change Duration (sec)")]
